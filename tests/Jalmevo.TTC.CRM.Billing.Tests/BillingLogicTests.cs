@@ -124,7 +124,7 @@ namespace Jalmevo.TTC.CRM.Billing.Tests
             var first = NewCounter(TariffCounterType.Bonus_NF, 0, endInDays: 10);
             var second = NewCounter(TariffCounterType.Bonus_NF, 0, endInDays: 20);
             var credit = NewCounter(TariffCounterType.Credit, 10);
-            var otherTariff = NewCounter(TariffCounterType.Bonus_NF, 0, tariff: "B");
+            var otherTariff = NewCounter(TariffCounterType.Bonus_NF, 0, tariff: "B", endInDays: 5);
 
             // Credit pays for the invoice and grants the bonus within its own tariff.
             BillAll(DefinitionTypeName.InboxInvoice, true, first, second, credit, otherTariff);
