@@ -22,7 +22,7 @@ namespace Jalmevo.TTC.CRM.Billing.Tests
             };
         }
 
-        static IList<TariffCounterType> BillAll(DefinitionTypeName documentType, bool expected, params Counter[] counters)
+        static IList<TariffCounterType> AssertBill(DefinitionTypeName documentType, bool expected, params Counter[] counters)
         {
             IList<TariffCounterType> counterTypes;
             Assert.Equal(expected, BillingLogic.Bill(documentType, counters, out counterTypes));
@@ -44,7 +44,7 @@ namespace Jalmevo.TTC.CRM.Billing.Tests
             var unlim = NewCounter(TariffCounterType.Unlim, 10);
             var outboxFree = NewCounter(TariffCounterType.OutboxFree, 10);
 
-            BillAll(DefinitionTypeName.Contract, true, debit, unlim, outboxFree);
+            AssertBill(DefinitionTypeName.Contract, true, debit, unlim, outboxFree);
 
             Assert.Equal(new[] { 0, 0, 1 }, new[] { debit.Consumed, unlim.Consumed, outboxFree.Consumed });
         }
@@ -55,7 +55,7 @@ namespace Jalmevo.TTC.CRM.Billing.Tests
             var bonus = NewCounter(TariffCounterType.Bonus_NF, 0);
             var debit = NewCounter(TariffCounterType.Debit, 10);
 
-            BillAll(DefinitionTypeName.UPD, true, bonus, debit);
+            AssertBill(DefinitionTypeName.UPD, true, bonus, debit);
 
             Assert.Equal(1, debit.Consumed);
             Assert.Equal(2, bonus.Limit);
@@ -64,7 +64,7 @@ namespace Jalmevo.TTC.CRM.Billing.Tests
         [Fact]
         public void Bill_ReportsCounterTypesThatCanServeDocument()
         {
-            var counterTypes = BillAll(DefinitionTypeName.UPD, true,
+            var counterTypes = AssertBill(DefinitionTypeName.UPD, true,
                 NewCounter(TariffCounterType.Debit, 10), NewCounter(TariffCounterType.Bonus_NF, 10), NewCounter(TariffCounterType.Unlim, 10));
 
             Assert.Equal(new[] { TariffCounterType.Unlim, TariffCounterType.Debit }, counterTypes);
@@ -76,7 +76,7 @@ namespace Jalmevo.TTC.CRM.Billing.Tests
             var later = NewCounter(TariffCounterType.Debit, 10, endInDays: 20);
             var earlier = NewCounter(TariffCounterType.Debit, 10, endInDays: 10);
 
-            BillAll(DefinitionTypeName.Contract, true, later, earlier);
+            AssertBill(DefinitionTypeName.Contract, true, later, earlier);
 
             Assert.Equal(1, earlier.Consumed);
             Assert.Equal(0, later.Consumed);
@@ -89,7 +89,7 @@ namespace Jalmevo.TTC.CRM.Billing.Tests
             var expired = NewCounter(TariffCounterType.Unlim, 10, endInDays: -1);
             var debit = NewCounter(TariffCounterType.Debit, 10);
 
-            BillAll(DefinitionTypeName.Contract, true, exhausted, expired, debit);
+            AssertBill(DefinitionTypeName.Contract, true, exhausted, expired, debit);
 
             Assert.Equal(new[] { 1, 0, 1 }, new[] { exhausted.Consumed, expired.Consumed, debit.Consumed });
         }
@@ -103,7 +103,7 @@ namespace Jalmevo.TTC.CRM.Billing.Tests
                 var bonus = NewCounter(TariffCounterType.Bonus_NF, 10);
                 var exhausted = NewCounter(TariffCounterType.Debit, 5, consumed: 5);
 
-                BillAll(documentType, false, bonus, exhausted);
+                AssertBill(documentType, false, bonus, exhausted);
 
                 Assert.Equal(new[] { 0, 10, 5, 5 }, new[] { bonus.Consumed, bonus.Limit, exhausted.Consumed, exhausted.Limit });
             }
@@ -114,7 +114,7 @@ namespace Jalmevo.TTC.CRM.Billing.Tests
         {
             var debit = NewCounter(TariffCounterType.Debit, 10);
 
-            Assert.Empty(BillAll(DefinitionTypeName.AnswerTicket, true, debit));
+            Assert.Empty(AssertBill(DefinitionTypeName.AnswerTicket, true, debit));
             Assert.Equal(0, debit.Consumed);
         }
 
@@ -127,23 +127,23 @@ namespace Jalmevo.TTC.CRM.Billing.Tests
             var otherTariff = NewCounter(TariffCounterType.Bonus_NF, 0, tariff: "B", endInDays: 5);
 
             // Credit pays for the invoice and grants the bonus within its own tariff.
-            BillAll(DefinitionTypeName.InboxInvoice, true, first, second, credit, otherTariff);
+            AssertBill(DefinitionTypeName.InboxInvoice, true, first, second, credit, otherTariff);
             Assert.Equal(new[] { 2, 0, 0 }, new[] { first.Limit, second.Limit, otherTariff.Limit });
 
             // A Bonus_NF charge grants nothing.
-            BillAll(DefinitionTypeName.DownloadInvoice, true, first, second, credit, otherTariff);
+            AssertBill(DefinitionTypeName.DownloadInvoice, true, first, second, credit, otherTariff);
             Assert.Equal(new[] { 1, 2 }, new[] { first.Consumed, first.Limit });
 
             // A Credit charge of a non-invoice document grants nothing.
             var contractBonus = NewCounter(TariffCounterType.Bonus_NF, 0);
-            BillAll(DefinitionTypeName.Contract, true, contractBonus, credit);
+            AssertBill(DefinitionTypeName.Contract, true, contractBonus, credit);
             Assert.Equal(new[] { 0, 2 }, new[] { contractBonus.Limit, credit.Consumed });
         }
 
         [Fact]
         public void CounterTypes_IgnoreLimitAndRepeatPerCounter()
         {
-            var counterTypes = BillAll(DefinitionTypeName.Contract, true,
+            var counterTypes = AssertBill(DefinitionTypeName.Contract, true,
                 NewCounter(TariffCounterType.Debit, 1, consumed: 1), NewCounter(TariffCounterType.Debit, 10));
 
             Assert.Equal(new[] { TariffCounterType.Debit, TariffCounterType.Debit }, counterTypes);
@@ -152,7 +152,7 @@ namespace Jalmevo.TTC.CRM.Billing.Tests
         [Fact]
         public void Bill_UnknownCounterTypeThrows()
         {
-            Assert.Throws<NotSupportedException>(() => BillAll(DefinitionTypeName.Contract, true, NewCounter(TariffCounterType.Unknown, 10)));
+            Assert.Throws<NotSupportedException>(() => AssertBill(DefinitionTypeName.Contract, true, NewCounter(TariffCounterType.Unknown, 10)));
         }
     }
 }
