@@ -193,7 +193,7 @@ namespace Jalmevo.TTC.CRM.Billing
                         // priority order that accepts ChangeLimit(2); the lookup stops there, so
                         // at most one bonus counter is raised per document, and nothing happens if
                         // the tariff has none.
-                        var freeCounter = sortedTariffCounters.Where(t => t.CounterType == TariffCounterType.Bonus_NF).FirstOrDefault(t => t.ChangeLimit(2));
+                        sortedTariffCounters.Where(t => t.CounterType == TariffCounterType.Bonus_NF).FirstOrDefault(t => t.ChangeLimit(2));
                     }
                     break;
             }
